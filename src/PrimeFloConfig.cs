@@ -283,9 +283,8 @@ namespace Valmebex.Meters.PrimeFlo
 
             XmlElement objStart = objLoggerConfigElement.GetElementsByTagName("Start")[0] as XmlElement;
 
-            // Parsed with DateTime.Parse using the NumberFormat provider, whereas Save writes the
-            // date day first as dd/MM/yyyy.
-            this.StartDate = DateTime.Parse(objStart.GetAttribute("Date"), _ifp.NumberFormat);
+            // Read in the day-first dd/MM/yyyy format that Save writes.
+            this.StartDate = DateTime.ParseExact(objStart.GetAttribute("Date"), "dd/MM/yyyy", _ifp.DateTimeFormat);
             this.StartTime = TimeSpan.Parse(objStart.GetAttribute("Time"));
 
             XmlElement objParameters = objLoggerConfigElement.GetElementsByTagName("Parameters")[0] as XmlElement;

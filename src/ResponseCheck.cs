@@ -53,7 +53,7 @@ namespace Valmebex.Meters.PrimeFlo
             {Response.DATE, new List<string>{"DATE"}},
             {Response.DATA, new List<string>{"\\DATA"}},
             {Response.TIME, new List<string>{"TIME", "HEURE"}},
-            {Response.PARRECORD, new List<string>{"par.record","Jeu param?tres"}},
+            {Response.PARRECORD, new List<string>{"Par.Record","Jeu param?tres"}},
             {Response.MEASPOINT, new List<string>{"Meas. Point No.","Point de Mesure:"}},
             {Response.OUTERDIAMETER, new List<string>{"Outer Diameter", "Diam?tre ext."}},
             {Response.WALLTHICKNESS, new List<string>{"Wall Thickness", "Epaisseur paroi"}},
