@@ -53,18 +53,16 @@ class Program
             return 1;
         }
         Console.WriteLine("{0} record(s)", records.Count);
-        List<PrimeFloConfig> configs = new List<PrimeFloConfig>();
         foreach (PrimeFloStorage record in records)
         {
             PrintSiteDetails(record.Config);
             Console.WriteLine("Values: {0}", string.Join("; ", record.LoggedData));
-            configs.Add(record.Config);
         }
         if (args.Length > 2)
         {
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.AppendChild(doc.CreateElement("LoggerConfigs")) as XmlElement;
-            configs.ForEach(config => config.SaveXMLLoggerConfig(root));
+            records.ForEach(record => record.Config.SaveXMLLoggerConfig(root));
             doc.Save(args[2]);
             Console.WriteLine("Saved to {0}; loaded back:", args[2]);
 
