@@ -99,6 +99,7 @@ public class MeterTests : IClassFixture<MeterFixture>
         PrimeFloConfig first = records[0].Config, second = records[1].Config;
         Assert.Equal(new DateTime(2026, 12, 23) + new TimeSpan(8, 15, 30), first.StartDate + first.StartTime);
         Assert.Equal(TimeSpan.FromMinutes(5), first.Interval);
+        Assert.Equal("1", first.ParRecord.Trim());
         Assert.Equal("m/s", first.FullScaleUnits);
         Assert.Equal(DataUnitsEnum.ucCubicMetresPerHour, first.UnitofMeasure.Unit);
         Assert.Equal(7, second.MeasPointNo);
