@@ -149,11 +149,11 @@ namespace Valmebex.Meters.PrimeFlo
 
                         SendTraffic(newline, Traffic.OUT);
 
-                        // Removing an entry before each add once the list holds 100 keeps it from
+                        // Removing the oldest entry before each add once the list holds 100 keeps it from
                         // growing past 100.
                         if (strings.Count > 99)
                         {
-                            strings.RemoveAt(strings.Count - 1);
+                            strings.RemoveAt(0);
                         }
                         strings.Add(newline);
 

@@ -34,7 +34,7 @@ namespace Valmebex.Meters.PrimeFlo
         /// </summary>
         public event ReadbackFinishedDelegate ReadbackFinished;
 
-        public event UpdateReadbackDelegate ReadbackProgress;
+        public event UpdateReadbackDelegate ReadbackProgress = delegate { };
 
         /// <summary>
         /// Raised from the comms read-failure path and from any exception while parsing a line; the
@@ -570,7 +570,8 @@ namespace Valmebex.Meters.PrimeFlo
         public void ChangePort(int port)
         {
             // Builds a new Comms on the given COM number and wires its line, failure and traffic
-            // events into this reader.
+            // events into this reader, after closing any link it had before.
+            flocomms?.Disconnect();
             flocomms = new Comms(port);
 
             flocomms.DataReceived += new Comms.newdatareceived(flocomms_DataReceived);

@@ -53,7 +53,7 @@ namespace Valmebex.Meters.PrimeFlo
             {Response.DATE, new List<string>{"DATE"}},
             {Response.DATA, new List<string>{"\\DATA"}},
             {Response.TIME, new List<string>{"TIME", "HEURE"}},
-            {Response.PARRECORD, new List<string>{"Par.Record","Jeu param?tres"}},
+            {Response.PARRECORD, new List<string>{"par.record","Jeu param?tres"}},
             {Response.MEASPOINT, new List<string>{"Meas. Point No.","Point de Mesure:"}},
             {Response.OUTERDIAMETER, new List<string>{"Outer Diameter", "Diam?tre ext."}},
             {Response.WALLTHICKNESS, new List<string>{"Wall Thickness", "Epaisseur paroi"}},
@@ -138,7 +138,7 @@ namespace Valmebex.Meters.PrimeFlo
         }
 
         /// <summary>
-        /// Deletes every occurrence of the label with a case-sensitive replace, trims, then deletes
+        /// Deletes every occurrence of the label, ignoring case, trims, then deletes
         /// removal. It then splits on ':' dropping empty pieces and rejoins them with ':', trimming
         /// every piece but the first. Example: "TIME 12:30:00" with label "TIME" gives "12:30:00".
         /// "Damping : 10 s" with removal " s" becomes ": 10", which splits to " 10" and keeps its
@@ -146,7 +146,7 @@ namespace Valmebex.Meters.PrimeFlo
         /// </summary>
         private static string RemoveName(string strName, string strdata, string removal)
         {
-            string strTemp = strdata.Replace(strName, "").Trim();
+            string strTemp = strdata.Replace(strName, "", StringComparison.InvariantCultureIgnoreCase).Trim();
 
             if (removal.Length > 0)
             {

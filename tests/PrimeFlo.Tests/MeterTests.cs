@@ -38,6 +38,7 @@ public class MeterTests : IClassFixture<MeterFixture>
     List<string> progress = new List<string>();
     List<string> traffic = new List<string>();
     List<string> failures = new List<string>();
+    bool watchProgress = true;
 
     public MeterTests(MeterFixture fixture)
     {
@@ -50,7 +51,7 @@ public class MeterTests : IClassFixture<MeterFixture>
     PrimeFlo Open(int port)
     {
         PrimeFlo meter = new PrimeFlo(port);
-        meter.ReadbackProgress += (type, update) => progress.Add(type + ":" + update);
+        if (watchProgress) meter.ReadbackProgress += (type, update) => progress.Add(type + ":" + update);
         meter.CommsTrafficReceived += (message, kind) => { lock (traffic) traffic.Add(kind + ":" + message); };
         meter.ReadbackFailed += (ex, name) => failures.Add(name);
         return meter;
@@ -108,6 +109,12 @@ public class MeterTests : IClassFixture<MeterFixture>
         Assert.Equal(DataUnitsEnum.ucLitresPerSecond, second.UnitofMeasure.Unit);
         Assert.Contains("Max:22", progress);
         Assert.Contains("Value:2", progress);
+        Assert.Empty(failures);
+
+        // A host may read back without watching progress.
+        Thread.Sleep(1000);
+        watchProgress = false;
+        Assert.Equal(2, ReadBack(sample).Count);
         Assert.Empty(failures);
     }
 
