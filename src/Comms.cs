@@ -3,7 +3,7 @@
  * that wait for an expected reply. Each received line is logged as traffic, kept in a rolling list
  * and raised through DataReceived. Comms_DataReceived, subscribed in the constructor, watches
  * those lines for the reply that a Send or SendByte call is waiting on. The sending call polls the
- * m_blnFoundRespone flag on its own thread while the serial event thread sets it, so a reply is
+ * m_blnFoundResponse flag on its own thread while the serial event thread sets it, so a reply is
  * noticed only while the caller blocks in that poll. Read errors go to FailedRead, and all
  * traffic, errors included, goes to CommsTrafficReceived.
  */
@@ -50,7 +50,7 @@ namespace Valmebex.Meters.PrimeFlo
 		/// Set on the serial event thread when a received line contains m_strwaitResponse; cleared
 		/// at the start of each Send or SendByte that waits for a reply.
 		/// </summary>
-		private bool m_blnFoundRespone = false;
+		private bool m_blnFoundResponse = false;
 		private string m_strwaitResponse = "";
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace Valmebex.Meters.PrimeFlo
             {
                 if (newline.Contains(m_strwaitResponse))
                 {
-                    m_blnFoundRespone = true;
+                    m_blnFoundResponse = true;
                 }
             }
         }
@@ -241,12 +241,12 @@ namespace Valmebex.Meters.PrimeFlo
             // 200 ms for up to 5 s, so a silent device blocks the caller for roughly 15 s.
             int intTries = 3;
             int intAttempts = 0;
-            m_blnFoundRespone = false;
+            m_blnFoundResponse = false;
             m_strwaitResponse = response;
 
             SendTraffic(command, Traffic.IN);
 
-            while (intAttempts < intTries && m_blnFoundRespone == false)
+            while (intAttempts < intTries && m_blnFoundResponse == false)
             {
                 intAttempts++;
 
@@ -264,7 +264,7 @@ namespace Valmebex.Meters.PrimeFlo
                     do
                     {
                         Thread.Sleep(200);
-                    } while (m_blnFoundRespone == false && DateTime.Now <= Timeout);
+                    } while (m_blnFoundResponse == false && DateTime.Now <= Timeout);
                 }
                 catch (TimeoutException ex)
                 {
@@ -273,7 +273,7 @@ namespace Valmebex.Meters.PrimeFlo
                     return false;
                 }
             }
-            return m_blnFoundRespone;
+            return m_blnFoundResponse;
         }
 
         /// <summary>
@@ -309,13 +309,13 @@ namespace Valmebex.Meters.PrimeFlo
             // timeout is logged and the next attempt still runs.
             int intTries = 3;
             int intAttempts = 0;
-            m_blnFoundRespone = false;
+            m_blnFoundResponse = false;
             m_strwaitResponse = response;
 
             SendTraffic(command.ToString(), Traffic.IN);
 
 
-            while (intAttempts < intTries && m_blnFoundRespone == false)
+            while (intAttempts < intTries && m_blnFoundResponse == false)
             {
                 intAttempts++;
 
@@ -327,14 +327,14 @@ namespace Valmebex.Meters.PrimeFlo
                     do
                     {
                         Thread.Sleep(200);
-                    } while (m_blnFoundRespone == false && DateTime.Now <= Timeout);
+                    } while (m_blnFoundResponse == false && DateTime.Now <= Timeout);
                 }
                 catch (TimeoutException Tx)
                 {
                     SendTraffic("SendByte TimeOut Error : " + Tx.ToString(), Traffic.ERROR);
                 }
             }
-            return m_blnFoundRespone;
+            return m_blnFoundResponse;
         }
 
         #endregion
