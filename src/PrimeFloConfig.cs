@@ -52,7 +52,7 @@ namespace Valmebex.Meters.PrimeFlo
         /// <summary>
         /// Starts as the no-unit value until a load or a caller replaces it.
         /// </summary>
-        DataUnitsType duUnitofMeasure = new DataUnitsType(DataUnitsEnum.UnitOfMeasureNone);
+        DataUnitsType duUnitofMeasure = new DataUnitsType(DataUnitsEnum.ucNone);
         int m_intNoOfValues = 0;
 
 

@@ -14,7 +14,6 @@ namespace PrimeWorks.CommonData
     public enum DataUnitsEnum
     {
         ucNone,
-        UnitOfMeasureNone = ucNone,
         ucCubicMetresPerHour,
         ucCubicMetresPerMinute,
         ucLitresPerHour,
