@@ -209,11 +209,10 @@ namespace Valmebex.Meters.PrimeFlo
             else if (ResponseCheck.Contains(ResponseCheck.Response.DATE, ref strdata))
             {
                 currentparse = "DATE : parsing: " + strdata;
-                string date = strdata;
                 // The parts are taken in day, month, year order: [0] is the day, [1] the month and
                 // [2] the year. The time of day stays at zero here, and the TIME line fills
                 // StartTime separately.
-                string[] datestring = date.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] datestring = strdata.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                 currentStorage.Config.StartDate = new DateTime(Convert.ToInt32(datestring[2]), Convert.ToInt32(datestring[1]), Convert.ToInt32(datestring[0]), 0, 0, 0);
                 ReadbackProgress(UpdateType.Increment, null);
             }
@@ -335,10 +334,9 @@ namespace Valmebex.Meters.PrimeFlo
             else if (ResponseCheck.Contains(ResponseCheck.Response.FULLSCALEVAL, ref strdata))
             {
                 currentparse = "Full-Scale Val. : parsing: " + strdata;
-                string fsvString = strdata;
                 // Split on spaces: the first item is the number and the second is the unit, so
                 // '100,0 m3/h' gives 100.0 and 'm3/h'; a line with fewer than two items throws.
-                string[] fsvitems = fsvString.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] fsvitems = strdata.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 currentStorage.Config.FullScaleValue = ConvertToDouble(fsvitems[0]);
                 currentStorage.Config.FullScaleUnits = fsvitems[1];
@@ -389,8 +387,6 @@ namespace Valmebex.Meters.PrimeFlo
                 try
                 {
                     currentparse = "Unit Of Measure : parsing: " + strdata;
-                    string unitString = strdata;
-
                     Boolean isCapturing = false;
 
                     List<string> strsplit = new List<string>();
@@ -399,7 +395,7 @@ namespace Valmebex.Meters.PrimeFlo
 
                     // Collects the text inside each [...] pair into strsplit, so 'x [abc]' yields
                     // 'abc'; only the first pair is used.
-                    foreach (char c in unitString)
+                    foreach (char c in strdata)
                     {
                         if (isCapturing)
                         {
@@ -473,11 +469,9 @@ namespace Valmebex.Meters.PrimeFlo
                     if (numeric == "???")
                         numeric = "-9999.99";
 
-                    LanguageConversion conv = new LanguageConversion();
-
                     // Any other non-numeric field makes double.Parse throw, and Process reports
                     // the failure.
-                    currentStorage.LoggedData.Add(double.Parse(numeric, conv.NumberFormat));
+                    currentStorage.LoggedData.Add(double.Parse(numeric, convert.NumberFormat));
                     ReadbackProgress(UpdateType.FooterText, string.Format("{0}...{1} {2} {3}", Language.srReadingValue, currentStorage.LoggedData.Count,Language.srOf, currentStorage.Config.NoOfValues));
                     // Value carries the zero-based index of the value just stored.
                     ReadbackProgress(UpdateType.Value, currentStorage.LoggedData.Count - 1);
@@ -505,13 +499,11 @@ namespace Valmebex.Meters.PrimeFlo
 
         private double ConvertToDouble(string value)
         {
-            double dout = 0;
             // Commas become dots before parsing, so both '1,5' and '1.5' reach double.Parse as
             // '1.5'; text that is not a number throws.
             value = value.Replace(",",".");
 
-            dout = double.Parse(value, convert.NumberFormat);
-            return dout;
+            return double.Parse(value, convert.NumberFormat);
         }
 
         public bool EndSlaveMode()

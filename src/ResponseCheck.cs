@@ -82,7 +82,7 @@ namespace Valmebex.Meters.PrimeFlo
         /// </summary>
         public static bool StartsWith(Response responsecheck, ref string response)
         {
-            List<string> strings = new List<string>();
+            List<string> strings;
             bool blnReturned = false;
 
             if (responses.TryGetValue(responsecheck, out strings))
@@ -113,7 +113,7 @@ namespace Valmebex.Meters.PrimeFlo
         /// </summary>
         public static bool Contains(Response responsecheck, ref string response, string removal)
         {
-            List<string> strings = new List<string>();
+            List<string> strings;
             bool blnReturned = false;
 
             if (responses.TryGetValue(responsecheck, out strings))
